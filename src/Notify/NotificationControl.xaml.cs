@@ -166,7 +166,7 @@ namespace IxvaTra.Notify
             {
                 // Count is lowered first so the target is the slot one below the current one.
                 Count--;
-                var sakin = Count * this.Height;
+                var sakin = Count * (this.Height + 10);
                 var rect = System.Windows.SystemParameters.WorkArea;
                 Storyboard _sb = new Storyboard();
                 DoubleAnimation _animation = new DoubleAnimation();

@@ -129,7 +129,7 @@ public class LoginPageViewModel : BaseViewModel
     }
 
 
-    public (string username, string password) CheckAndDeleteOldPassFiles()
+    public (string Username, string Password) CheckAndDeleteOldPassFiles()
     {
     	IxvaTra.Properties.LoginSettings.Default.Init = true;
         Properties.LoginSettings.Default.Save();

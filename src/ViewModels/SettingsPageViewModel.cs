@@ -34,7 +34,7 @@ namespace IxvaTra.ViewModels
         /// Rows are merged into the stored list by Identifier. A known identifier gets its Code
         /// replaced, a new one is appended, and stored rows missing from the sheet are kept.
         /// </summary>
-        public async Task<(string,bool)> ImportCardsExcel(string path)
+        public async Task<(string message, bool status)> ImportCardsExcel(string path)
         {
             try
             {

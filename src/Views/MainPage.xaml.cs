@@ -359,7 +359,7 @@ namespace IxvaTra.Views
 
                         await Task.Run(async () =>
                         {
-                            await viewModel.GetInvoicesWithBABSReport(list, IsOut ? "BA" : "BS", UserSettings.SelectedUser, Path.Combine(selectedDir, filename));
+                            await viewModel.GetInvoicesWithBABSReport(list, IsOut ? "BS" : "BA", UserSettings.SelectedUser, Path.Combine(selectedDir, filename));
                         });
 
                         break;

@@ -192,7 +192,7 @@ public partial class SettingsPage : Window
             }
             // This cast works only because the combo box items come from ProviderList's Item2, so
             // Item2 must be a Providers value.
-            await viewModel.AddUser(txtApiUsername.Text, txtApiPassword.Text, (IxvaTra.Entities.HYEntities.Providers)cbxIntegrator.SelectedItem);
+            await viewModel.AddUser(txtApiUsername.Text, txtApiPassword.Text, (IxvaTra.Entities.IxviRen.Providers)cbxIntegrator.SelectedItem);
             NotificationManager.Instance.Notify("Kullanıcı oluşturuldu.", "", 5, NotificationManager.NotificationStatus.Success);
         }
         catch (Exception ex)
@@ -268,9 +268,9 @@ public partial class SettingsPage : Window
             if (openDialog.ShowDialog() == true)
             {
                 var path = openDialog.FileName;
-                // The check is a case-sensitive substring test. "A.XLSX" is rejected, while any
-                // path containing ".xlsx" anywhere passes.
-                if (!path.Contains(".xlsx"))
+                // The file's extension must be .xlsx, in any case: "A.XLSX" passes, "a.xlsx.bak"
+                // is rejected.
+                if (!string.Equals(System.IO.Path.GetExtension(path), ".xlsx", StringComparison.OrdinalIgnoreCase))
                 {
                     NotificationManager.Instance.Notify("Lütfen Excel Dosyası Seçin", "", 5, NotificationManager.NotificationStatus.Error);
                     return;
