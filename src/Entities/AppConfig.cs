@@ -22,7 +22,7 @@ namespace IxvaTra.Entities
 
         /// <summary>The per-user data folder, created when first asked for.</summary>
         public static string DataPath => Directory.CreateDirectory(Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IxvaTra")).FullName;
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "IxvaTra")).FullName;
         public static string CardsJsonPath => Path.Combine(DataPath, "Cards.json");
         public static string UsersDataFile => Path.Combine(DataPath, "Users.json");
         public static string LogFile => Path.Combine(DataPath, "Log.txt");
