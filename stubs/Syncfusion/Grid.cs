@@ -1,5 +1,6 @@
 // Stand-in for Syncfusion's SfDataGrid (a paid WPF library, not served here): the members
 // IxvaTra uses, built on WPF's own DataGrid.
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Markup;
@@ -31,6 +32,8 @@ namespace Syncfusion.UI.Xaml.Grid
             set => base.SelectionMode = value == GridSelectionMode.Single ? DataGridSelectionMode.Single : DataGridSelectionMode.Extended;
         }
 
+        protected override DependencyObject GetContainerForItemOverride() => new VirtualizingCellsControl();
+
         public void SelectAll(bool canFocus)
         {
             SelectAll();
@@ -42,6 +45,15 @@ namespace Syncfusion.UI.Xaml.Grid
         {
             if (index.RowIndex < Items.Count)
                 ScrollIntoView(Items[index.RowIndex]);
+        }
+    }
+
+    /// <summary>A row of the grid, which SfDataGrid.RowStyle styles.</summary>
+    public class VirtualizingCellsControl : DataGridRow
+    {
+        public VirtualizingCellsControl()
+        {
+            DefaultStyleKey = typeof(DataGridRow);
         }
     }
 
