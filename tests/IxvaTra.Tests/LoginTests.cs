@@ -90,7 +90,8 @@ public class LoginTests
         });
         try
         {
-            await Task.Delay(1500);
+            for (var tries = 0; !await Listens(21) && tries < 50; tries++)
+                await Task.Delay(200);
             var viewModel = new LoginPageViewModel();
 
             Assert.True(await viewModel.CheckUpdate());
@@ -104,6 +105,20 @@ public class LoginTests
         finally
         {
             ftp.Kill();
+        }
+    }
+
+    private static async Task<bool> Listens(int port)
+    {
+        using var client = new System.Net.Sockets.TcpClient();
+        try
+        {
+            await client.ConnectAsync(IPAddress.Loopback, port);
+            return true;
+        }
+        catch (System.Net.Sockets.SocketException)
+        {
+            return false;
         }
     }
 
