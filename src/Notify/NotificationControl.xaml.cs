@@ -138,7 +138,9 @@ namespace IxvaTra.Notify
             }
             catch (Exception ex)
             {
-
+                // The countdown still closes the window when positioning or the animations fail.
+                if (Timer > 0)
+                    StartProgressBar();
             }
         }
 
@@ -237,7 +239,7 @@ namespace IxvaTra.Notify
             }
             catch (Exception ex)
             {
-
+                this.Close();
             }
         }
     }

@@ -106,7 +106,7 @@ public class LoginPageViewModel : BaseViewModel
             FileInfo updaterFileInfo = new FileInfo(AppConfig.UpdaterExe);
 
             if (!(File.Exists(AppConfig.UpdaterExe) && updaterFileInfo.Length == updaterFileOnFTP.Size) ||
-                (updaterFileInfo.LastWriteTimeUtc - updaterFileOnFTP.Modified).Seconds !=
+                (int)(updaterFileInfo.LastWriteTimeUtc - updaterFileOnFTP.Modified).TotalSeconds !=
                 0)
             {
                 needUpdate = true;
@@ -117,7 +117,7 @@ public class LoginPageViewModel : BaseViewModel
             }
 
             if (!(File.Exists(AppConfig.AppExe) && mainFileInfo.Length == mainFileOnFTP.Size) ||
-                (mainFileInfo.LastWriteTimeUtc - mainFileOnFTP.Modified).Seconds !=
+                (int)(mainFileInfo.LastWriteTimeUtc - mainFileOnFTP.Modified).TotalSeconds !=
                 0)
             {
                 needUpdate = true;

@@ -54,7 +54,7 @@ namespace IxvaTra.ViewModels
                     foreach (var row in excelWorksheet.RowsUsed())
                     {
                         // Row 1 is skipped as the header row that CreateCardsExcel writes.
-                        if (row == excelWorksheet.FirstRow())
+                        if (row.RowNumber() == excelWorksheet.FirstRow().RowNumber())
                             continue;
 
                         // Column order must match CreateCardsExcel: Code in column 1, Identifier

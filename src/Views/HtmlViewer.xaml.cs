@@ -27,6 +27,12 @@ namespace IxvaTra.Views
                 this.webBrowser.CoreWebView2.Settings.AreBrowserAcceleratorKeysEnabled = false;
                 this.webBrowser.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;
             }
+            else
+            {
+                // A call made while the first call is still initializing the browser waits for
+                // that same initialization, which EnsureCoreWebView2Async returns again.
+                await this.webBrowser.EnsureCoreWebView2Async();
+            }
 
             this.webBrowser.NavigateToString(html);
         }

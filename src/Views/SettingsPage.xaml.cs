@@ -21,13 +21,18 @@ public partial class SettingsPage : Window
     public SettingsPage()
     {
         InitializeComponent();
-        // Every provider starts out displayed as on, whatever UserSettings.DisabledProviders
-        // already holds.
-        EDMToggleText.Content = "EDM Açık";
-        IzibizToggleText.Content = "İzibiz Açık";
-        UyumsoftToggleText.Content = "Uyumsoft Açık";
-        NesToggleText.Content = "NES Açık";
-        MysoftToggleText.Content = "Mysoft Açık";
+        // Each provider is displayed as off when UserSettings.DisabledProviders already holds it.
+        void ShowState(Label toggleText, string name, IxvaTra.Entities.HYEntities.Providers provider)
+        {
+            var disabled = UserSettings.DisabledProviders.Contains(provider);
+            toggleText.Content = name + (disabled ? " Kapalı" : " Açık");
+            toggleText.Foreground = disabled ? Brushes.Red : Brushes.Green;
+        }
+        ShowState(EDMToggleText, "EDM", IxvaTra.Entities.HYEntities.Providers.Edm);
+        ShowState(IzibizToggleText, "İzibiz", IxvaTra.Entities.HYEntities.Providers.IzibizEfatura);
+        ShowState(UyumsoftToggleText, "Uyumsoft", IxvaTra.Entities.HYEntities.Providers.Uyumsoft);
+        ShowState(NesToggleText, "NES", IxvaTra.Entities.HYEntities.Providers.Nes);
+        ShowState(MysoftToggleText, "Mysoft", IxvaTra.Entities.HYEntities.Providers.MySoft);
         // With filtering on, a search hides non-matching rows instead of only highlighting them.
         dgCards.SearchHelper.AllowFiltering = true;
     }
