@@ -48,7 +48,7 @@ namespace IxvaTra.Notify
                         Color.FromRgb(17, 17, 17),
                         Color.FromRgb(42, 42, 42),
                         new Point(0.1, 0.1), new Point(1, 1));
-                    imgNotification.Source = new BitmapImage(new Uri(@"../Sources/zalmeno.png", UriKind.Relative));
+                    imgNotification.Source = new BitmapImage(new Uri(@"../Sources/notification.png", UriKind.Relative));
                     break;
                 case NotificationManager.NotificationStatus.Error:
                     brdrBackground.Background = new LinearGradientBrush(
@@ -91,7 +91,7 @@ namespace IxvaTra.Notify
                 var rect = System.Windows.SystemParameters.WorkArea;
                 // Each window sits one slot above the last: Count 2 with the 90 px height gives 2
                 // × (90 + 10) = 200 px above the base position.
-                var sakin = Count * (Window.Height + 10);
+                var slotOffset = Count * (Window.Height + 10);
                 // Any other location keeps the default position, and the Top animation has no From
                 // or To, so the window does not move.
                 if (_location == NotificationManager.NotificationLocation.ParentCenter)
@@ -99,7 +99,7 @@ namespace IxvaTra.Notify
                     this.Left = (System.Windows.Application.Current.MainWindow.Left +
                                  (System.Windows.Application.Current.MainWindow.Width - Window.Width) / 2);
                     Top = System.Windows.Application.Current.MainWindow.Top
-                          + System.Windows.Application.Current.MainWindow.Height - Window.Height - sakin;
+                          + System.Windows.Application.Current.MainWindow.Height - Window.Height - slotOffset;
                     _animation.To = Top;
                     // Starts 200 px below the main window's bottom edge and slides up into its
                     // slot.
@@ -112,7 +112,7 @@ namespace IxvaTra.Notify
                 {
                     // WorkArea excludes the taskbar, so the window sits flush with its corner.
                     Left = rect.Right - this.Width;
-                    Top = rect.Bottom - this.Height - sakin;
+                    Top = rect.Bottom - this.Height - slotOffset;
                     _animation.To = Top;
                     _animation.From = rect.Bottom;
                     _animation.Duration = TimeSpan.FromMilliseconds(500);
@@ -124,7 +124,7 @@ namespace IxvaTra.Notify
                 Storyboard.SetTargetName(da, Name);
                 Storyboard.SetTargetProperty(da, new PropertyPath(OpacityProperty));
                 _storyboard.Children.Add(da);
-                _storyboard.Begin((NotificationControl)this);
+                _storyboard.Begin(this);
                 _sb.Children.Add(_animation);
                 // Top is targeted directly on the window object rather than by name.
                 Storyboard.SetTarget(_sb, this);
@@ -168,7 +168,7 @@ namespace IxvaTra.Notify
             {
                 // Count is lowered first so the target is the slot one below the current one.
                 Count--;
-                var sakin = Count * (this.Height + 10);
+                var slotOffset = Count * (this.Height + 10);
                 var rect = System.Windows.SystemParameters.WorkArea;
                 Storyboard _sb = new Storyboard();
                 DoubleAnimation _animation = new DoubleAnimation();
@@ -177,7 +177,7 @@ namespace IxvaTra.Notify
                 // parent-centre stack.
                 if (this.Left == rect.Right - this.Width)
                 {
-                    _animation.To = rect.Bottom - this.Height - sakin;
+                    _animation.To = rect.Bottom - this.Height - slotOffset;
                     _animation.From = this.Top;
                     _animation.Duration = TimeSpan.FromMilliseconds(250);
                 }
@@ -227,7 +227,7 @@ namespace IxvaTra.Notify
                 Storyboard.SetTargetName(da, Name);
                 Storyboard.SetTargetProperty(da, new PropertyPath(OpacityProperty));
                 _storyboard.Children.Add(da);
-                _storyboard.Begin((NotificationControl)this);
+                _storyboard.Begin(this);
 
                 // Close waits for the slide to finish, and the handler is attached before Begin so
                 // the clock created by Begin raises it.
