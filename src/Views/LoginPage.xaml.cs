@@ -121,7 +121,7 @@ namespace IxvaTra.Views
                 var data = JsonConvert.SerializeObject(exception, new JsonSerializerSettings() { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
                 await File.WriteAllTextAsync("error.log", data);
                 NotificationManager.Instance.Notify(exception.Message, "", 5, NotificationManager.NotificationStatus.Warning, NotificationManager.NotificationLocation.ParentCenter, data);
-                if (exception.Message != "Kullanıcı Adı ve Şifrenizi Kontrol Ediniz.")
+                if (exception.Message != Constants.LoginFailed)
                     Logger.Logger.AddLog(exception);
             }
         }

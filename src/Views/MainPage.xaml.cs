@@ -55,7 +55,7 @@ namespace IxvaTra.Views
         {
             // Items are told apart by their header text, so these strings must match the XAML
             // headers exactly.
-            if (((Syncfusion.UI.Xaml.NavigationDrawer.NavigationItemEventArgs)e).Item.Header as string == "Gelen Faturalar")
+            if (e.Item.Header as string == "Gelen Faturalar")
             {
                 dgIncoming.Visibility = Visibility.Visible;
                 dgOutgoing.Visibility = Visibility.Hidden;
@@ -63,13 +63,13 @@ namespace IxvaTra.Views
                 // all read it.
                 IsOut = false;
             }
-            else if (((Syncfusion.UI.Xaml.NavigationDrawer.NavigationItemEventArgs)e).Item.Header as string == "Giden Faturalar")
+            else if (e.Item.Header as string == "Giden Faturalar")
             {
                 dgOutgoing.Visibility = Visibility.Visible;
                 dgIncoming.Visibility = Visibility.Hidden;
                 IsOut = true;
             }
-            else if (((Syncfusion.UI.Xaml.NavigationDrawer.NavigationItemEventArgs)e).Item.Header as string == "Ayarlar")
+            else if (e.Item.Header as string == "Ayarlar")
             {
                 // The settings window is created once and reused. It is shown modally each time.
                 if (settingsPage == null)
@@ -245,7 +245,7 @@ namespace IxvaTra.Views
                 // The grid rows are never handed to Task.Run directly.
                 foreach (InvoiceHeaderModel row in grid.SelectedItems)
                 {
-                    var invoiceProp = (InvoiceHeaderModel)row.Clone();
+                    var invoiceProp = row.Clone();
                     invoiceProp.IsOut = IsOut;
 
                     list.Add(invoiceProp);
@@ -277,9 +277,9 @@ namespace IxvaTra.Views
 
                 // The switch compares against the literal item strings in the combo box. Renaming
                 // an item in the XAML sends it to the default branch.
-                var dtgs = cbxDocTypes.SelectedItem.ToString();
+                var selectedDocType = cbxDocTypes.SelectedItem.ToString();
 
-                switch (dtgs)
+                switch (selectedDocType)
                 {
                     case "Tekli PDF":
 
@@ -410,16 +410,14 @@ namespace IxvaTra.Views
                         break;
                 }
 
-                dtgs = null;
-
                 // The view model writes ErrorDescription back onto the grid rows, not onto the
                 // clones in list. This check therefore reads the selected rows, and it must run
                 // before the selection is cleared below.
-                if (((List<InvoiceHeaderModel>)grid.SelectedItems.Cast<InvoiceHeaderModel>().ToList()).Any(x => x.ErrorDescription.Contains("Fatura İndirelemedi"))
-                    || ((List<InvoiceHeaderModel>)grid.SelectedItems.Cast<InvoiceHeaderModel>().ToList()).Any(x => x.ErrorDescription.Contains("Fatura İndirilmediğinden İşlenemedi")))
+                if (grid.SelectedItems.Cast<InvoiceHeaderModel>().Any(x => x.ErrorDescription.Contains(Constants.DownloadFailed))
+                    || grid.SelectedItems.Cast<InvoiceHeaderModel>().Any(x => x.ErrorDescription.Contains(Constants.NotProcessed)))
                 {
-                    var resultMessage = MessageBox.Show(this, $"İndirilemeyen faturalar var.\nLütfen fatura durumlarından kontrol ediniz ve tekrar çıktı alınız.",
-                                                           "DİKKAT", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(this, $"İndirilemeyen faturalar var.\nLütfen fatura durumlarından kontrol ediniz ve tekrar çıktı alınız.",
+                                    "DİKKAT", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
 
                 grid.SelectedItems.Clear();
