@@ -109,7 +109,7 @@ namespace IxvaTra.ViewModels
 
         public XLWorkbook CreateCardsExcel()
         {
-            DataTable customerTable = new DataTable(("Excel"));
+            DataTable customerTable = new DataTable("Excel");
             customerTable = AddColumnsToDataTable(customerTable, typeof(string), "Code", "Cari Kodu");
             customerTable = AddColumnsToDataTable(customerTable, typeof(string), "Identifier", "VKN/TCKN");
 
