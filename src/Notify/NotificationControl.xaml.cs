@@ -130,17 +130,17 @@ namespace IxvaTra.Notify
                 Storyboard.SetTarget(_sb, this);
                 Storyboard.SetTargetProperty(_sb, new PropertyPath("Top"));
                 _sb.Begin();
-                // A Timer of zero or less shows no countdown, so only a click closes the window.
-                if (Timer > 0)
-                {
-                    StartProgressBar();
-                }
             }
             catch (Exception ex)
             {
-                // The countdown still closes the window when positioning or the animations fail.
-                if (Timer > 0)
-                    StartProgressBar();
+
+            }
+
+            // A Timer of zero or less shows no countdown, so only a click closes the window. The
+            // countdown also runs when positioning or the animations fail.
+            if (Timer > 0)
+            {
+                StartProgressBar();
             }
         }
 
